@@ -144,6 +144,8 @@ namespace PassListviewDataCommand
             set
             {
                 this.SelectedPassRowMode = value.PassRowMode;
+                // SelectedPassRowMode has no notifying setter, so the ComboBox is told here.
+                OnPropertyChanged("SelectedPassRowMode");
                 this.Items.Clear();
                 if (value.PassValueItems != null)
                 {
