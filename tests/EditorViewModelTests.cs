@@ -11,10 +11,9 @@ namespace PassListviewDataCommand.Tests
         private readonly CellReference _source2 = new CellReference("Page1", "B1");
         private readonly CellReference _target1 = new CellReference("Page2", "A1");
 
-        private PassValueItemsEditorViewModel LoadTwoRows(PassRowMode mode = PassRowMode.AllRows)
+        private PassListviewDataCommand TwoRowCommand(PassRowMode mode)
         {
-            var viewModel = new PassValueItemsEditorViewModel();
-            viewModel.Command = new PassListviewDataCommand
+            return new PassListviewDataCommand
             {
                 PassRowMode = mode,
                 PassValueItems = new List<PassValueItem>
@@ -23,7 +22,11 @@ namespace PassListviewDataCommand.Tests
                     new PassValueItem { SourceCell = this._source2, TargetCell = "Price" }
                 }
             };
-            return viewModel;
+        }
+
+        private PassValueItemsEditorViewModel LoadTwoRows()
+        {
+            return new PassValueItemsEditorViewModel { Command = this.TwoRowCommand(PassRowMode.AllRows) };
         }
 
         [Fact]
@@ -33,7 +36,7 @@ namespace PassListviewDataCommand.Tests
             var changed = new List<string>();
             viewModel.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
-            viewModel.Command = this.LoadTwoRows(PassRowMode.CurrentRow).Command;
+            viewModel.Command = this.TwoRowCommand(PassRowMode.CurrentRow);
 
             Assert.Contains("SelectedPassRowMode", changed);
             Assert.Equal(PassRowMode.CurrentRow, viewModel.SelectedPassRowMode);
