@@ -83,7 +83,7 @@ namespace PassListviewDataCommand
         public Command Command
         {
             get { return _viewModel.Command; }
-            set { _viewModel.Command = ((value as PassListviewDataCommand)); }
+            set { _viewModel.Command = value as PassListviewDataCommand; }
         }
 
         public bool Validate()
